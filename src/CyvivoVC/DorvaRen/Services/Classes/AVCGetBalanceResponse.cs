@@ -1,0 +1,12 @@
+using System;
+using System.Data;
+
+namespace DorvaRen
+{
+    public class AVCGetBalanceResponse : VCNResponseDto
+    {
+        public Data Data { get; set; }
+
+        public Object[] DataTable { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace DorvaRen
+{
+    public class GetSetStatusRequest
+    {
+        public string MethodName { get; set; }
+        public Input Input { get; set; }
+    }
+}
