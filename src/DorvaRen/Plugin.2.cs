@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Windows.Media;
-using Travelport.MvvmHelper.DelegateCommands;
 using Travelport.Smartpoint.Common;
 using Travelport.Smartpoint.Controls;
 using Travelport.Smartpoint.Controls.Pnr;

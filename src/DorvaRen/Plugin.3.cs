@@ -13,14 +13,11 @@ using System.Windows.Threading;
 using Travelport.Smartpoint.Common;
 using Travelport.Smartpoint.Controls;
 using Travelport.Smartpoint.Helpers.UI;
-using Travelport.Smartpoint.Logging;
 using Travelport.TravelData;
 using System.Windows.Media;
 using Travelport.MvvmHelper;
-using Travelport.Smartpoint.TransferData;
 using Newtonsoft.Json;
 using Wpf = System.Windows.Controls;
-using Travelport.Smartpoint.Agency;
 
 namespace DorvaRen
 {
@@ -56,7 +53,6 @@ namespace DorvaRen
             }
         }
 
-        List<string> SignOnPCC = new List<string>();
         string logFilePath = "";
         internal VirtualCardResponseDetails VirtualCardIssue(PnrViewerControl pnrViewer, string VCNCurrency, string transactionCurrency, double cyvivoFundBalance, double Amount = 0)
         {

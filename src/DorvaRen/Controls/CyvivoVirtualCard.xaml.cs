@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Travelport.Smartpoint.Common;
 using Travelport.Smartpoint.Controls;
-using Travelport.TravelData.Am.Policy;
 using Newtonsoft.Json;
 
 namespace DorvaRen

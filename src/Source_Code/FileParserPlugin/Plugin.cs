@@ -11,6 +11,7 @@ using Travelport.MvvmHelper;
 using Travelport.Smartpoint.Common;
 using Travelport.Smartpoint.Controls;
 using Travelport.Smartpoint.Controls.Pnr;
+using Travelport.Smartpoint.Controls.Pnr.Helper;
 using Travelport.Smartpoint.Helpers.Core;
 using Travelport.Smartpoint.Helpers.PNR;
 using Travelport.Smartpoint.Helpers.UI;
@@ -160,7 +161,7 @@ namespace DorvaRen
 
                             if (!String.IsNullOrEmpty(PRRecord))
                             {
-                                string[] bookingFileDetails = Helper.CurrentPNRSectionHelper.GetCommandResponse("*" + PRRecord)?.ToArray() ?? new string[0];
+                                string[] bookingFileDetails = CurrentPNRSectionHelper.GetCommandResponse("*" + PRRecord)?.ToArray() ?? new string[0];
 
                                 UpdateCyviVoEMD(PRRecord);
                                 UpdateCyvivoFF(PRRecord);
@@ -170,7 +171,7 @@ namespace DorvaRen
                     else if (lineInput.Length >= 4 && lineInput.Substring(0, 4) == "EMDI")
                     {
                         PnrViewerControl pnrViewer = UIHelper.Instance.CurrentPnrViewerControl;
-                        string[] bookingFileDetails = Helper.CurrentPNRSectionHelper.GetCommandResponse("*" + pnrViewer.BookingFile.RecordLocator)?.ToArray() ?? new string[0];
+                        string[] bookingFileDetails = CurrentPNRSectionHelper.GetCommandResponse("*" + pnrViewer.BookingFile.RecordLocator)?.ToArray() ?? new string[0];
                         UpdateCyviVoEMD(pnrViewer.BookingFile.RecordLocator ?? "");
                     }
                 }
@@ -275,7 +276,7 @@ namespace DorvaRen
                                 ticketingCardPage.ApplyFOPCRVButton.Visibility = Visibility.Hidden;
 
                                 tmuWindow = tmuWindow ?? UIHelper.Instance.CreateNewSmartpointWindow("tmuWindow");
-                                tmuWindow.Title = pnrViewer.BookingFile.RecordLocator + ":" + pnrViewer.BookingFile.Passengers.FirstOrDefault(adult => adult.PassengerNumber == 1 && adult.PassengerType == PassengerType.Adult).FullName + "(TICKET FORM OF PAYMENT)";
+                                tmuWindow.Title = pnrViewer.BookingFile.RecordLocator + ":" + pnrViewer.BookingFile.Passengers.FirstOrDefault(adult => adult.PassengerNumber == 1 && adult.PassengerType == PassengerType.ADULT).FullName + "(TICKET FORM OF PAYMENT)";
                                 tmuWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                                 tmuWindow.Closing += new CancelEventHandler((o, arg) => { arg.Cancel = true; ((ISmartpointWindow)o).Hide(); });
                                 tmuWindow.Width = 551;
@@ -302,7 +303,7 @@ namespace DorvaRen
                                 emdCardPage.ApplyCRVButton.Visibility = Visibility.Hidden;
 
                                 fopWindow = fopWindow ?? UIHelper.Instance.CreateNewSmartpointWindow("fopWindow");
-                                fopWindow.Title = pnrViewer.BookingFile.RecordLocator + ":" + pnrViewer.BookingFile.Passengers.FirstOrDefault(adult => adult.PassengerNumber == 1 && adult.PassengerType == PassengerType.Adult).FullName + "(EMD FORM OF PAYMENT)";
+                                fopWindow.Title = pnrViewer.BookingFile.RecordLocator + ":" + pnrViewer.BookingFile.Passengers.FirstOrDefault(adult => adult.PassengerNumber == 1 && adult.PassengerType == PassengerType.ADULT).FullName + "(EMD FORM OF PAYMENT)";
                                 fopWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                                 fopWindow.Closing += new CancelEventHandler((o, arg) => { arg.Cancel = true; ((ISmartpointWindow)o).Hide(); });
                                 fopWindow.Width = 551;
