@@ -12,5 +12,14 @@ namespace DorvaRen.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("Server=203.0.113.10,19923;Database=Live_VCData;Integrated Security=SSPI;User ID=<db-user>;Password=<db-password>;Trusted_Connection=False;")]
+        public string VCDataConnectionString {
+            get {
+                return ((string)(this["VCDataConnectionString"]));
+            }
+        }
     }
 }

@@ -8,7 +8,7 @@ namespace DorvaRen
 {
     internal sealed class TransactionData
     {
-        private const string ConnectionSring = "Server=203.0.113.10,19923;Database=Live_VCData;Integrated Security=SSPI;User ID=<db-user>;Password=<db-password>;Trusted_Connection=False;";
+        private static string ConnectionSring => Properties.Settings.Default.VCDataConnectionString;
 
         static internal List<CredentialsDTO> GetCYVIVOCredentials()
         {
