@@ -12,12 +12,15 @@ fi
 
 dotnet build src/DorvaRen.csproj -c Release -nologo
 dotnet build stubs/SqlServer/SqlServer.csproj -c Release -nologo
+dotnet build stubs/CyvivoApi/CyvivoApi.csproj -c Release -nologo
 dotnet build tests/DorvaRen.Tests/DorvaRen.Tests.csproj -c Release -nologo
 
 dotnet stubs/SqlServer/bin/Release/net10.0/SqlServer.dll 14330 src/Database/DorvaRen.sql &
 servers=$!
+dotnet stubs/CyvivoApi/bin/Release/net10.0/CyvivoApi.dll 14380 stubs/CyvivoApi/cyvivo-data.json &
+servers="$servers $!"
 trap 'kill $servers 2>/dev/null || true' EXIT
-for port in 14330; do
+for port in 14330 14380; do
     for _ in $(seq 100); do
         (echo > /dev/tcp/127.0.0.1/$port) 2>/dev/null && break
         sleep 0.2
