@@ -1,5 +1,6 @@
 #!/usr/bin/env bash
-# Builds the plug-in, the Smartpoint stand-in and the replacements in stubs/, starts the replacements on 127.0.0.1,
+# Builds the plug-in, the Smartpoint stand-in, the replacements in stubs/ and the example that does Smartpoint's part
+# (WPF: it only builds here), starts the replacements on 127.0.0.1,
 # runs the tests under Mono and stops the replacements again. Installs Mono (mono-devel) where it is missing.
 set -euo pipefail
 cd "$(dirname "$0")"
@@ -13,6 +14,7 @@ fi
 dotnet build src/DorvaRen.csproj -c Release -nologo
 dotnet build stubs/SqlServer/SqlServer.csproj -c Release -nologo
 dotnet build stubs/CyvivoApi/CyvivoApi.csproj -c Release -nologo
+dotnet build examples/SmartpointHost/SmartpointHost.csproj -c Release -nologo
 dotnet build tests/DorvaRen.Tests/DorvaRen.Tests.csproj -c Release -nologo
 
 dotnet stubs/SqlServer/bin/Release/net10.0/SqlServer.dll 14330 src/Database/DorvaRen.sql &

@@ -33,6 +33,12 @@ namespace Travelport.Smartpoint.Helpers.Core
 
         public event EventHandler<CoreHelperEventArgs> OnSmartpointReady;
 
+        // Smartpoint raises ready once it has started; a host that stands in for it calls this.
+        public void RaiseSmartpointReady()
+        {
+            OnSmartpointReady?.Invoke(this, new CoreHelperEventArgs());
+        }
+
         public TerminalCommunication TerminalCommunication { get; } = new TerminalCommunication();
 
         public Dictionary<string, List<string>> HostResponses { get; } = new Dictionary<string, List<string>>();
