@@ -16,8 +16,7 @@ namespace Travelport.TravelData
 
     public enum TypeOfPayment
     {
-        Cash,
-        CreditCard
+        Cash
     }
 
     public class BookingFile
