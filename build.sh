@@ -5,7 +5,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 
-if ! dpkg -s mono-devel >/dev/null 2>&1; then
+if [ "$(dpkg-query -W -f='${Status}' mono-devel 2>/dev/null)" != "install ok installed" ]; then
     sudo=$([ "$(id -u)" = 0 ] || echo sudo)
     $sudo apt-get update -qq
     DEBIAN_FRONTEND=noninteractive $sudo apt-get install -y -qq mono-devel >/dev/null

@@ -9,7 +9,6 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using Travelport.Smartpoint.Common;
 using Travelport.Smartpoint.Controls;
-using Travelport.Smartpoint.Controls.Pnr;
 using Travelport.Smartpoint.Controls.Pnr.Helper;
 using Travelport.Smartpoint.Controls.Pnr.PnrDisplayActions;
 using Travelport.Smartpoint.Helpers.UI;

@@ -16,7 +16,6 @@ using Travelport.TravelData;
 using System.Windows.Resources;
 using System.Windows.Markup;
 using System.Security.Cryptography.X509Certificates;
-using Travelport.Smartpoint.Helpers;
 
 namespace DorvaRen
 {

@@ -10,7 +10,6 @@ using System.Windows.Media.Animation;
 using Travelport.MvvmHelper;
 using Travelport.Smartpoint.Common;
 using Travelport.Smartpoint.Controls;
-using Travelport.Smartpoint.Controls.Pnr;
 using Travelport.Smartpoint.Controls.Pnr.Helper;
 using Travelport.Smartpoint.Helpers.Core;
 using Travelport.Smartpoint.Helpers.PNR;

@@ -12,7 +12,6 @@ using System.Xml.XPath;
 using System.Xml.Linq;
 using Travelport.Smartpoint.Common;
 using Travelport.Smartpoint.Controls;
-using Travelport.Smartpoint.Helpers;
 using Travelport.Smartpoint.Helpers.UI;
 
 using Travelport.MvvmHelper;
