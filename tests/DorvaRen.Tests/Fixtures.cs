@@ -9,7 +9,15 @@ namespace DorvaRen.Tests
         internal const string Pcc = "7KW1";
 
         // One generator for all tests: generators made in the same moment give the same numbers.
-        internal static readonly Random Random = new Random();
+        private static readonly Random Random = new Random();
+
+        internal static long NewTransactionId()
+        {
+            lock (Random)
+            {
+                return Random.Next(10000000) + 1;
+            }
+        }
 
         // A signon of its own for each test, so that tests sharing the database do not see each other's rows.
         internal static string NewSignon()
@@ -40,7 +48,7 @@ namespace DorvaRen.Tests
 
         internal static VirtualCardResponseDetails Card(string signon, string fundingId, DateTime modified)
         {
-            long transactionId = Random.Next(10000000) + 1;
+            long transactionId = NewTransactionId();
             return new VirtualCardResponseDetails
             {
                 TransactionId = transactionId, PNR = "ABC123", Tocken = "token", AccountNumber = "4000001234567899", ExpiryDate = "2029", ExpiryMonth = "08",

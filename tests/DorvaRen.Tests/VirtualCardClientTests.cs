@@ -120,7 +120,7 @@ namespace DorvaRen.Tests
             Enum.TryParse(fareCurrency, out VCNCurrencyCode fare);
             return new VCNRequestDto
             {
-                FullName = "JOHN SMITH", FirstName = "JOHN", LastName = "SMITH", Amount = amount, TransactionId = Fixtures.Random.Next(10000000) + 1,
+                FullName = "JOHN SMITH", FirstName = "JOHN", LastName = "SMITH", Amount = amount, TransactionId = Fixtures.NewTransactionId(),
                 SourceCurrency = ((int)fare).ToString(), DestinationCurrency = ((int)VCNCurrencyCode.KWD).ToString()
             };
         }
