@@ -204,22 +204,23 @@ namespace SqlServerReplacement
         private Result Update(Dictionary<string, object> p, string[] where, string[] set, List<Action> undo)
         {
             Table table = tables["VirtualCardDetails"];
+            Dictionary<string, object> values = set.ToDictionary(c => c, c => Coerce(table.Column(c), p[c]));
             List<Dictionary<string, object>> matched = table.Rows.Where(row => where.All(c => Equal(row[c], p[c]))).ToList();
             foreach (Dictionary<string, object> row in matched)
             {
                 Dictionary<string, object> updated = new Dictionary<string, object>(row, StringComparer.OrdinalIgnoreCase);
-                foreach (string c in set)
+                foreach (KeyValuePair<string, object> value in values)
                 {
-                    updated[c] = Coerce(table.Column(c), p[c]);
+                    updated[value.Key] = value.Value;
                 }
                 Check(table, updated, row);
             }
             foreach (Dictionary<string, object> row in matched)
             {
                 Dictionary<string, object> old = new Dictionary<string, object>(row, StringComparer.OrdinalIgnoreCase);
-                foreach (string c in set)
+                foreach (KeyValuePair<string, object> value in values)
                 {
-                    row[c] = Coerce(table.Column(c), p[c]);
+                    row[value.Key] = value.Value;
                 }
                 undo?.Add(() => { foreach (string c in set) row[c] = old[c]; });
             }
