@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using Travelport.Smartpoint.Common;
+using Travelport.Smartpoint.Controls;
 using Travelport.TravelData;
 
 namespace Travelport.Smartpoint.Helpers.Core
@@ -71,5 +72,11 @@ namespace Travelport.Smartpoint.Helpers.PNR
         public static PnrHelper Instance { get; } = new PnrHelper();
 
         public event EventHandler<BookingFileDisplayedEventArgs> OnBookingFileDisplayed;
+
+        // Smartpoint raises this from the control that displays a booking; a host that stands in for it calls this.
+        public void RaiseBookingFileDisplayed(PnrViewerControl pnrViewer)
+        {
+            OnBookingFileDisplayed?.Invoke(pnrViewer, new BookingFileDisplayedEventArgs { BookingFile = pnrViewer.BookingFile });
+        }
     }
 }
