@@ -162,12 +162,17 @@ namespace DorvaRen
             string CreatorSignOnAgency = currentSignOnPcc != null && currentSignOnPcc.Count > 0 ? currentSignOnPcc[0] : currentPnrViewerControl.BookingFile.OwningAgencyName;
             string TicketingCurrency = hostUserSettings.CurrentAgencyInformation.AAAandAATInformation.AatCurrency.Code;
 
-            CredentialsDTO credential = VirtualCardClient.CYVIVOCredentials.Value.FirstOrDefault(Credentials =>
+            CredentialsDTO credential = VirtualCardClient.CYVIVOCredentials.Value?.FirstOrDefault(Credentials =>
             Credentials.SignonPcc == CreatorSignOnPcc && Credentials.SignonId == CreatorSignOn && Credentials.CountryCode == IsoCountryCode);
 
             if (credential != null)
             {
                 var dt = TransactionData.GetCYVIVOVirtualCardDetails(CreatorSignOn, CreatorSignOnPcc, credential.FundingID);
+                if (dt == null)
+                {
+                    UIHelper.Instance.ShowMessageBox("AVC", new List<string> { "AVC report not available..." }, MessageBoxImage.Error);
+                    return;
+                }
                 if (dt.Count <= 15)
                 {
                     gridBlockUnload.Columns[2].Width = 233;

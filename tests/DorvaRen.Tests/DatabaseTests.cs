@@ -96,4 +96,26 @@ namespace DorvaRen.Tests
             Assert.Contains(TransactionData.GetCyvivoSupportedAirlines(), airline => airline.Code == "KU" && airline.Name == "Kuwait Airways");
         }
     }
+
+    // The connection setting is the whole program's, so these run alone, after the others.
+    [CollectionDefinition(nameof(UnreachableDatabaseTests), DisableParallelization = true)]
+    [Collection(nameof(UnreachableDatabaseTests))]
+    public class UnreachableDatabaseTests
+    {
+        [Fact]
+        public void ReadsFromADatabaseThatCannotBeReachedGiveNoListRatherThanAnEmptyOne()
+        {
+            string connection = Properties.Settings.Default.VCDataConnectionString;
+            Properties.Settings.Default["VCDataConnectionString"] = "Server=127.0.0.1,1;Database=DorvaRen;User ID=dorvaren;Password=dorvaren;Connect Timeout=1;";
+            try
+            {
+                Assert.Null(TransactionData.GetCYVIVOCredentials());
+                Assert.Null(TransactionData.GetCYVIVOVirtualCardDetails(Fixtures.NewSignon(), Fixtures.Pcc, "KWD-001"));
+            }
+            finally
+            {
+                Properties.Settings.Default["VCDataConnectionString"] = connection;
+            }
+        }
+    }
 }

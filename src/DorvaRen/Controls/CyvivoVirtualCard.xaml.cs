@@ -25,7 +25,7 @@ namespace DorvaRen
             string CreatorSignOn = currentSelectedPNRTab.BookingFile.CurrentAgencySignOnIdentifier;
             string CreatorSignOnPcc = currentCreatedPCC == null || currentCreatedPCC.Count <= 0 ? hostUserSettings.CurrentPcc : currentCreatedPCC[1];
 
-            fundingAccounts = VirtualCardClient.CYVIVOCredentials.Value.Where(CYVIVOCredentials =>
+            fundingAccounts = VirtualCardClient.CYVIVOCredentials.Value?.Where(CYVIVOCredentials =>
             {
                 return ((CYVIVOCredentials.SignonId == CreatorSignOn) && (CYVIVOCredentials.SignonPcc == CreatorSignOnPcc) && (CYVIVOCredentials.CountryCode == isoCountryCode));
             }).

@@ -94,7 +94,7 @@ namespace DorvaRen
             }
             catch (Exception ex)
             {
-
+                credentailsDTOs = null;
             }
 
             credentailsDTOs?.RemoveAll(funding => funding.FundingID == null);
@@ -506,6 +506,7 @@ namespace DorvaRen
             catch (Exception ex)
             {
                 ex.Source = null;
+                VCs = null;
             }
             return VCs;
         }

@@ -17,7 +17,7 @@ namespace DorvaRen
     {
         void InitAVC(String IsoCountryCode, String CreatorSignOn, String CreatorSignOnPcc, String CreatorSignOnAgency, String TicketingCurrency, ISmartpointWindow smartWindow)
         {
-            if (VirtualCardClient.CYVIVOCredentials.Value.FirstOrDefault(Credentials => Credentials.SignonPcc == CreatorSignOnPcc && Credentials.SignonId == CreatorSignOn && Credentials.CountryCode == IsoCountryCode) != null)
+            if (VirtualCardClient.CYVIVOCredentials.Value?.FirstOrDefault(Credentials => Credentials.SignonPcc == CreatorSignOnPcc && Credentials.SignonId == CreatorSignOn && Credentials.CountryCode == IsoCountryCode) != null)
             {
                 CyvivoVirtualCard apVirtualCard = smartWindow.Content as CyvivoVirtualCard;
                 if (smartWindow.Name == "Window_tmuWindow" && apVirtualCard != null)
