@@ -290,7 +290,7 @@ namespace DorvaRen
             }
             catch(Exception e)
             {
-
+                UIHelper.Instance.ShowMessageBox("AVC", new List<string>() { "CYVIVO update of the EMD virtual cards failed: " + e.Message }, MessageBoxImage.Error);
             }
             return KeyValues;
         }

@@ -188,7 +188,7 @@ namespace DorvaRen
                 }
 
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { UIHelper.Instance.ShowMessageBox("AVC", new List<string>() { "CYVIVO update of the ticket virtual cards failed: " + ex.Message }, MessageBoxImage.Error); }
             return CYVIVO_Lines;
         }
 
