@@ -52,7 +52,7 @@ namespace DorvaRen.Tests
             Assert.Null(stored.IsCyvivoUpdated);
 
             // Applied as the ticket's form of payment, with the date as SetBookingFileFOP writes it.
-            Assert.True(TransactionData.UpdateVirtualCardFOP(new VirtualCardResponseDetails { PNR = card.PNR, AccountNumber = card.AccountNumber, CreatorSignOn = signon, FundingId = "KWD-001", FOPType = "TICKET", TicketingDate = new DateTime(2026, 12, 10, 15, 5, 0).ToString("yyyy-MM-dd HH:mm:ss.tt") }));
+            Assert.True(TransactionData.UpdateVirtualCardFOP(new VirtualCardResponseDetails { PNR = card.PNR, AccountNumber = card.AccountNumber, CreatorSignOn = signon, FundingId = "KWD-001", FOPType = "TICKET", TicketingDate = new DateTime(2026, 12, 10, 15, 5, 0).ToString("yyyy-MM-dd HH:mm:ss") }));
             stored = TransactionData.GetCYVIVOVirtualCardDetails(signon, Fixtures.Pcc, "KWD-001").Single();
             Assert.Equal(new[] { "TICKET", "2026-12-10" }, new[] { stored.FOPType, stored.TicketingDate });
 
@@ -70,7 +70,7 @@ namespace DorvaRen.Tests
         {
             string signon = Fixtures.NewSignon();
 
-            Assert.False(TransactionData.UpdateVirtualCardFOP(new VirtualCardResponseDetails { PNR = "ABC123", AccountNumber = "4000001234567899", CreatorSignOn = signon, FundingId = "KWD-001", FOPType = "EMD", TicketingDate = "2026-12-10 09:05:00.AM" }));
+            Assert.False(TransactionData.UpdateVirtualCardFOP(new VirtualCardResponseDetails { PNR = "ABC123", AccountNumber = "4000001234567899", CreatorSignOn = signon, FundingId = "KWD-001", FOPType = "EMD", TicketingDate = "2026-12-10 09:05:00" }));
         }
 
         [Fact]

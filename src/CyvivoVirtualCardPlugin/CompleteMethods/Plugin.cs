@@ -310,7 +310,7 @@ namespace DorvaRen
                         CreatorSignOn = CreatorSignOn,
                         FundingId = cyvivoCredential.FundingID,
                         FOPType = "TICKET",
-                        TicketingDate = pnrViewer.BookingFile.TicketIssue.ActionDateTime.ToString("yyyy-MM-dd HH:mm:ss.tt")
+                        TicketingDate = pnrViewer.BookingFile.TicketIssue.ActionDateTime.ToString("yyyy-MM-dd HH:mm:ss")
                     });
                     cyvivoVirtualCard.cardHolder.Text = "NAME  :";
                     cyvivoVirtualCard.cardNumber.Text = "";
@@ -331,7 +331,7 @@ namespace DorvaRen
                         CreatorSignOn = CreatorSignOn,
                         FundingId = cyvivoCredential.FundingID,
                         FOPType = "EMD",
-                        TicketingDate = pnrViewer.BookingFile.TicketIssue.ActionDateTime.ToString("yyyy-MM-dd HH:mm:ss.tt")
+                        TicketingDate = pnrViewer.BookingFile.TicketIssue.ActionDateTime.ToString("yyyy-MM-dd HH:mm:ss")
                     });
 
                     cyvivoVirtualCard.cardHolder.Text = "NAME  :";
