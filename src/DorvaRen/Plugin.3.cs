@@ -256,7 +256,7 @@ namespace DorvaRen
 
 
                 vcnResponse = VcClient.Invoke(VcRequest, IsoCountryCode, CreatorSignOn, CreatorSignOnPcc, CurrencyCode);
-                if (vcnResponse != null)
+                if (vcnResponse == null)
                 {
                     vcnResponse = new VCNResponseDto();
 
