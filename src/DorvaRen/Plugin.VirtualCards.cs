@@ -452,7 +452,7 @@ namespace DorvaRen
 
                     }
                     gridBlockUnload.ItemsSource = DataSource;
-                    gridBlockUnload.Refresh();
+                    gridBlockUnload.Items.Refresh();
                 }
                 else
                 {
