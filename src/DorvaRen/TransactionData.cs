@@ -17,8 +17,7 @@ namespace DorvaRen
             List<MappingDTO> mappingDTOs = new List<MappingDTO>();
             try
             {
-                string querystr = "GetCYVIVOCredentials";
-                DataTable dt = SqlHelper.ExecuteDataset(ConnectionSring, CommandType.StoredProcedure, querystr, null).Tables[0];
+                DataTable dt = SqlHelper.ExecuteDataset(ConnectionSring, CommandType.StoredProcedure, DBDetails.StoredProcedures.GetCYVIVOCredentials, null).Tables[0];
                 Type myType = typeof(CredentialsDTO);
                 object instance = null;
                 if (dt != null && dt.Rows.Count > 0)
@@ -137,7 +136,7 @@ namespace DorvaRen
                             prms[6].Value = avcCredentials[i].SignonPcc;
                             if (rowsEffected > 0)
                             {
-                                rowsEffected = SqlHelper.ExecuteNonQuery(transaction, CommandType.StoredProcedure, "InsertCyvivoCredentials", prms);
+                                rowsEffected = SqlHelper.ExecuteNonQuery(transaction, CommandType.StoredProcedure, DBDetails.StoredProcedures.InsertCyvivoCredentials, prms);
                             }
                             prms[0].Value = DBNull.Value;
                             prms[1].Value = DBNull.Value;
@@ -171,7 +170,7 @@ namespace DorvaRen
 
                                 if (rowsEffected > 0)
                                 {
-                                    rowsEffected = SqlHelper.ExecuteNonQuery(transaction, CommandType.StoredProcedure, "InsertCyvivoFundingIds", prms);
+                                    rowsEffected = SqlHelper.ExecuteNonQuery(transaction, CommandType.StoredProcedure, DBDetails.StoredProcedures.InsertCyvivoFundingIds, prms);
                                 }
                                 prms[0].Value = DBNull.Value;
                                 prms[1].Value = DBNull.Value;
@@ -278,7 +277,7 @@ namespace DorvaRen
                         prms[27].Value = CardResponseDetails.PNRAmount;
                         prms[28].Value = CardResponseDetails.CreatorSignOnPcc;
 
-                        if (SqlHelper.ExecuteNonQuery(transaction, CommandType.StoredProcedure, "InsertVirtualCardDetails", prms) > 0) { transaction.Commit(); conn.Close(); isSuccess = true; } else { transaction.Rollback(); conn.Close(); isSuccess = false; }
+                        if (SqlHelper.ExecuteNonQuery(transaction, CommandType.StoredProcedure, DBDetails.StoredProcedures.InsertVirtualCardDetails, prms) > 0) { transaction.Commit(); conn.Close(); isSuccess = true; } else { transaction.Rollback(); conn.Close(); isSuccess = false; }
 
 
                     }
@@ -333,7 +332,7 @@ namespace DorvaRen
                         prms[8].Value = CardResponseDetails.CreatorSignOnPcc;
 
 
-                        if (SqlHelper.ExecuteNonQuery(transaction, CommandType.StoredProcedure, "UpdateVirtualCardDetails", prms) > 0) { transaction.Commit(); conn.Close(); isSuccess = true; } else { transaction.Rollback(); conn.Close(); isSuccess = false; }
+                        if (SqlHelper.ExecuteNonQuery(transaction, CommandType.StoredProcedure, DBDetails.StoredProcedures.UpdateVirtualCardDetails, prms) > 0) { transaction.Commit(); conn.Close(); isSuccess = true; } else { transaction.Rollback(); conn.Close(); isSuccess = false; }
 
 
                     }
@@ -375,7 +374,7 @@ namespace DorvaRen
                         prms[4].Value = CardResponseDetails.FOPType;
                         prms[5].Value = CardResponseDetails.TicketingDate;
 
-                        if (SqlHelper.ExecuteNonQuery(transaction, CommandType.StoredProcedure, "UpdateVirtualCardFOP", prms) > 0) { transaction.Commit(); conn.Close(); isSuccess = true; } else { transaction.Rollback(); conn.Close(); isSuccess = false; }
+                        if (SqlHelper.ExecuteNonQuery(transaction, CommandType.StoredProcedure, DBDetails.StoredProcedures.UpdateVirtualCardFOP, prms) > 0) { transaction.Commit(); conn.Close(); isSuccess = true; } else { transaction.Rollback(); conn.Close(); isSuccess = false; }
 
 
                     }
@@ -428,7 +427,7 @@ namespace DorvaRen
                         prms[10].Value = CardResponseDetails.TransPCC;
                         prms[11].Value = CardResponseDetails.TransAirLine;
 
-                        if (SqlHelper.ExecuteNonQuery(transaction, CommandType.StoredProcedure, "UpdateVirtualCardCyvivoUpdate", prms) > 0) { transaction.Commit(); conn.Close(); isSuccess = true; } else { transaction.Rollback(); conn.Close(); isSuccess = false; }
+                        if (SqlHelper.ExecuteNonQuery(transaction, CommandType.StoredProcedure, DBDetails.StoredProcedures.UpdateVirtualCardCyvivoUpdate, prms) > 0) { transaction.Commit(); conn.Close(); isSuccess = true; } else { transaction.Rollback(); conn.Close(); isSuccess = false; }
 
 
                     }
@@ -457,7 +456,7 @@ namespace DorvaRen
                 prms[0].Value = CreatorSignOn;
                 prms[1].Value = FundingId;
                 prms[2].Value = CreatorSignOnPcc;
-                DataTable dt = SqlHelper.ExecuteDataset(ConnectionSring, CommandType.StoredProcedure, "GetCYVIVOVirtualCardDetails", prms).Tables[0];
+                DataTable dt = SqlHelper.ExecuteDataset(ConnectionSring, CommandType.StoredProcedure, DBDetails.StoredProcedures.GetCYVIVOVirtualCardDetails, prms).Tables[0];
                 if (dt != null && dt.Rows.Count > 0)
                 {
                     for (int i = 0; i < dt.Rows.Count; i++)
@@ -522,7 +521,7 @@ namespace DorvaRen
             };
                 prms[0].Value = CreatorSignOn;
                 prms[1].Value = CardCurrency;
-                DataTable dt = SqlHelper.ExecuteDataset(ConnectionSring, CommandType.StoredProcedure, "GetCYVIVOVirtualCards", prms).Tables[0];
+                DataTable dt = SqlHelper.ExecuteDataset(ConnectionSring, CommandType.StoredProcedure, DBDetails.StoredProcedures.GetCYVIVOVirtualCards, prms).Tables[0];
                 if (dt != null && dt.Rows.Count > 0)
                 {
                     VCs = new List<VirtualCardResponseDetails>();
@@ -570,7 +569,7 @@ namespace DorvaRen
             List<AirlineCodes> VCs = null;
             try
             {
-                DataTable dt = SqlHelper.ExecuteDataset(ConnectionSring, CommandType.StoredProcedure, "GetCyvivoSupportedAirlines", null).Tables[0];
+                DataTable dt = SqlHelper.ExecuteDataset(ConnectionSring, CommandType.StoredProcedure, DBDetails.StoredProcedures.GetCyvivoSupportedAirlines, null).Tables[0];
                 if (dt != null && dt.Rows.Count > 0)
                 {
                     VCs = new List<AirlineCodes>();
