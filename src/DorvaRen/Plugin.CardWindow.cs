@@ -177,27 +177,27 @@ namespace DorvaRen
                     gridAVCFundingAC.AutoGenerateColumns = false;
 
                     //Second, 'REMOVE Button Column'
-                    DataTemplate dtForRemoveLogAsTrialAC = new DataTemplate();
+                    DataTemplate dtForRemoveAC = new DataTemplate();
                     FrameworkElementFactory btnRemoveAC = new FrameworkElementFactory(typeof(SmartCustomToolbarButton));
                     btnRemoveAC.SetValue(SmartCustomToolbarButton.NameProperty, "Remove");
                     btnRemoveAC.SetValue(SmartCustomToolbarButton.ContentProperty, "Remove");
                     btnRemoveAC.AddHandler(SmartCustomToolbarButton.ClickEvent, new RoutedEventHandler(RemoveFundingId_Click));
-                    dtForRemoveLogAsTrialAC.VisualTree = btnRemoveAC;
+                    dtForRemoveAC.VisualTree = btnRemoveAC;
 
                     //First, 'ADD Button Header'
-                    DataTemplate dtForAddLogAsTrialHeaderAC = new DataTemplate();
+                    DataTemplate dtForAddHeaderAC = new DataTemplate();
                     FrameworkElementFactory btnAddAC = new FrameworkElementFactory(typeof(SmartCustomToolbarButton));
                     btnAddAC.SetValue(SmartCustomToolbarButton.NameProperty, "Add");
                     btnAddAC.SetValue(SmartCustomToolbarButton.ContentProperty, "      Add      ");
                     btnAddAC.SetValue(SmartCustomToolbarButton.HorizontalContentAlignmentProperty, HorizontalAlignment.Center);
                     btnAddAC.AddHandler(SmartCustomToolbarButton.ClickEvent, new RoutedEventHandler(AddFundingId_Click));
-                    dtForAddLogAsTrialHeaderAC.VisualTree = btnAddAC;
+                    dtForAddHeaderAC.VisualTree = btnAddAC;
 
                     gridAVCFundingAC.Columns.Add(new DataGridTemplateColumn
                     {
                         Width = 67,
-                        HeaderTemplate = dtForAddLogAsTrialHeaderAC,
-                        CellTemplate = dtForRemoveLogAsTrialAC
+                        HeaderTemplate = dtForAddHeaderAC,
+                        CellTemplate = dtForRemoveAC
                     });
                     all.Items.Add(gridAVCFundingAC);
                     productID.VerticalAlignment = VerticalAlignment.Bottom;
@@ -291,7 +291,7 @@ namespace DorvaRen
                     serviceUri.Margin = new Thickness(0, 0, 0, 20);
                     all.Items.Add(serviceUri);
 
-                    SmartCustomToolbarButton planNextButtonAC = new SmartCustomToolbarButton()
+                    SmartCustomToolbarButton btnSaveAC = new SmartCustomToolbarButton()
                     {
                         ButtonContentDefault = "Save",
                         Content = "Save",
@@ -311,7 +311,7 @@ namespace DorvaRen
                                SaveAVC(ref fundWindow, fundingAccount.Text, fundingAccountName.Text, productID.Text, clientID.Text, clientSecret.Text, keyID.Text, keySecret.Text, channel.Text, serviceUri.Text, IsoCountryCode, CreatorSignOn, CreatorSignOnPcc, CreatorSignOnAgency, TicketingCurrency, smartWindow);
                            })
                     };
-                    all.Items.Add(planNextButtonAC);
+                    all.Items.Add(btnSaveAC);
 
                     SmartCustomToolbarButton btnCloseAC = new SmartCustomToolbarButton()
                     {

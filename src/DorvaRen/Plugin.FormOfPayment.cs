@@ -25,8 +25,8 @@ namespace DorvaRen
         {
             try
             {
-                var isKuwaitTranslation = KuwaitOnlyAccess(false);
-                if (!UIHelper.Instance.CurrentSmartTerminalWindow.DraggableToolbarVisible.Any(button => button.Name == "unloadAVC") && isKuwaitTranslation)
+                var isKuwaitAgency = KuwaitOnlyAccess(false);
+                if (!UIHelper.Instance.CurrentSmartTerminalWindow.DraggableToolbarVisible.Any(button => button.Name == "unloadAVC") && isKuwaitAgency)
                 {
                     gridBlockUnload = new DataGrid { AutoGenerateColumns = false, Margin = new Thickness(5) };
                     unlWindow = unlWindow ?? UIHelper.Instance.CreateNewSmartpointWindow("unlWindow");
@@ -346,14 +346,14 @@ namespace DorvaRen
                 smartWindow.DataContext = null;
                 if (isTicketModifier)
                 {
-                    string smartpoin = "";
+                    string tmuCommand = "";
                     FOPCmdValue = FOPCmdValue.Replace("TMU1FCA", "");
-                    for (var flights = 0; flights < pnrViewer.BookingFile.FiledFares.Count; flights++)
+                    for (var filedFare = 0; filedFare < pnrViewer.BookingFile.FiledFares.Count; filedFare++)
                     {
-                        if (pnrViewer.BookingFile.FiledFares[flights].FormOfPayments == null || (pnrViewer.BookingFile.FiledFares[flights].FormOfPayments != null && pnrViewer.BookingFile.FiledFares[flights].FormOfPayments.Count <= 0))
+                        if (pnrViewer.BookingFile.FiledFares[filedFare].FormOfPayments == null || (pnrViewer.BookingFile.FiledFares[filedFare].FormOfPayments != null && pnrViewer.BookingFile.FiledFares[filedFare].FormOfPayments.Count <= 0))
                         {
-                            smartpoin = "TMU" + (flights + 1).ToString() + "FCA" + FOPCmdValue;
-                            CoreHelper.Instance.SendHostCommand(smartpoin, UIHelper.Instance.CurrentTEControl, true);
+                            tmuCommand = "TMU" + (filedFare + 1).ToString() + "FCA" + FOPCmdValue;
+                            CoreHelper.Instance.SendHostCommand(tmuCommand, UIHelper.Instance.CurrentTEControl, true);
                         }
                     }
                 }

@@ -99,16 +99,16 @@ namespace DorvaRen
                     {
                         try
                         {
-                            var array1 = Response[count].Split(new string[] { " " }, StringSplitOptions.None);
-                            array1 = array1.Where(c => !string.IsNullOrEmpty(c)).ToArray();
-                            if (array1.Length > 5)
+                            var columns = Response[count].Split(new string[] { " " }, StringSplitOptions.None);
+                            columns = columns.Where(c => !string.IsNullOrEmpty(c)).ToArray();
+                            if (columns.Length > 5)
                             {
-                                var issueOffice = array1[array1.Length - 1];
-                                var issueDate = array1[array1.Length - 2];
-                                var emdCurrencyToBe = array1[array1.Length - 3];
+                                var issueOffice = columns[columns.Length - 1];
+                                var issueDate = columns[columns.Length - 2];
+                                var emdCurrencyToBe = columns[columns.Length - 3];
                                 emdCurrency = emdCurrencyToBe;
-                                var TaxAmount = array1[array1.Length - 4].Trim();
-                                var TaxCode = array1[array1.Length - 5];
+                                var TaxAmount = columns[columns.Length - 4].Trim();
+                                var TaxCode = columns[columns.Length - 5];
                                 if (TaxCode.ToUpper() == "CD" && !string.IsNullOrEmpty(TaxAmount))
                                 {
                                     fareCalcAmount += Convert.ToDouble(TaxAmount);
@@ -158,7 +158,7 @@ namespace DorvaRen
             return CurrentSignOnPCC;
         }
 
-        private Dictionary<int, List<string>> UpdateCyviVoEMD(string PNR)
+        private Dictionary<int, List<string>> UpdateCyvivoEMD(string PNR)
         {
             var Response = new string[] { };
             var FoPResponse = new string[] { };
@@ -234,16 +234,16 @@ namespace DorvaRen
                     if (!Response.Any(fop => fop == "FOP   CA"))
                     {
                         var responseSelected = KeyValues[count + 1][0];
-                        var lastArray = responseSelected.Replace((count + 1) + ".", "").Trim().Split(Convert.ToChar(" "));
-                        if (lastArray[0].Length > 2)
+                        var emdFields = responseSelected.Replace((count + 1) + ".", "").Trim().Split(Convert.ToChar(" "));
+                        if (emdFields[0].Length > 2)
                         {
-                            lastArray[0] = lastArray[0].Substring(lastArray[0].Length - 2, 2);
+                            emdFields[0] = emdFields[0].Substring(emdFields[0].Length - 2, 2);
                         }
                         string emdCurrency = Response.FirstOrDefault(amount => amount.Contains("AMT   ")).Replace("AMT   ", "")?.Trim();
                         emdCurrency = emdCurrency.Substring(0, 3);
-                        var lastArray1 = Response.FirstOrDefault(amount => amount.Contains("FOP   ")).Replace("FOP   ", "")?.Trim().Split(Convert.ToChar(" "));
-                        int index = (lastArray1[0].Length) - 4;
-                        string cardNumber = lastArray1[0].ToString();
+                        var fopFields = Response.FirstOrDefault(amount => amount.Contains("FOP   ")).Replace("FOP   ", "")?.Trim().Split(Convert.ToChar(" "));
+                        int index = (fopFields[0].Length) - 4;
+                        string cardNumber = fopFields[0].ToString();
                         cardNumber = cardNumber.Substring(index);
                         var AvailabilityDate = KeyValues[count + 1][1];
                         GetCYVIVOCredentialsData = VirtualCardClient.CYVIVOCredentials.Value.FirstOrDefault(Credentials => Credentials.SignonPcc == CreatorSignOnPcc && Credentials.SignonId == CreatorSignOn && Credentials.CountryCode == IsoCountryCode && Credentials.CurrencyCode == TicketingCurrency);
@@ -252,7 +252,7 @@ namespace DorvaRen
                         cardNumber = cardNumber.PadLeft(lengthOfCard, 'X');
                         if (FilterCyvivoCardNumber != null)
                         {
-                            avcUpdate.Add(new AVCUpdate { transType = "EMD", transNumber = lastArray[1], transName = AvailabilityDate, transAirLine = lastArray[0], transCardNumber = cardNumber, transSignOn = CreatorSignOn, transPCC = CreatorSignOnPcc, transactionId = FilterCyvivoCardNumber.TransactionId, currencyCode = emdCurrency, publicToken = FilterCyvivoCardNumber.PubToken, accountNumber = FilterCyvivoCardNumber.AccountNumber });
+                            avcUpdate.Add(new AVCUpdate { transType = "EMD", transNumber = emdFields[1], transName = AvailabilityDate, transAirLine = emdFields[0], transCardNumber = cardNumber, transSignOn = CreatorSignOn, transPCC = CreatorSignOnPcc, transactionId = FilterCyvivoCardNumber.TransactionId, currencyCode = emdCurrency, publicToken = FilterCyvivoCardNumber.PubToken, accountNumber = FilterCyvivoCardNumber.AccountNumber });
                         }
                     }
                 }
@@ -262,22 +262,22 @@ namespace DorvaRen
                     for (int counter = 0; counter < transactionId.Count; counter++)
                     {
                         var avcUpdateFilter = avcUpdate.Where(avc => avc.transactionId == transactionId[counter]).ToList();
-                        var SellingPartyCode = avcUpdateFilter.Select(avc => avc.transNumber).Distinct().ToList();
-                        var AgentCode = avcUpdateFilter.Select(avc => avc.transName).Distinct().ToList();
-                        var AirlineCode = avcUpdateFilter.Select(avc => avc.transAirLine).Distinct().ToList();
-                        var CardNumber = avcUpdateFilter.Select(avc => avc.transCardNumber).Distinct().ToList();
-                        var LoginPCC = avcUpdateFilter.Select(avc => avc.transPCC).Distinct().ToList();
+                        var TransNumber = avcUpdateFilter.Select(avc => avc.transNumber).Distinct().ToList();
+                        var TransName = avcUpdateFilter.Select(avc => avc.transName).Distinct().ToList();
+                        var TransAirLine = avcUpdateFilter.Select(avc => avc.transAirLine).Distinct().ToList();
+                        var TransCardNumber = avcUpdateFilter.Select(avc => avc.transCardNumber).Distinct().ToList();
+                        var TransPCC = avcUpdateFilter.Select(avc => avc.transPCC).Distinct().ToList();
                         AVCAPISOUpdates.Add(transactionId[counter], new CYVIVOUpdate
                         {
                             transactionId = transactionId[counter],
                             transType = "EMD",
                             currencyCode = avcUpdateFilter.Select(avc => avc.currencyCode).Distinct().FirstOrDefault(),
-                            transNumber = SellingPartyCode,
-                            transName = AgentCode,
-                            transCardNumber = CardNumber,
+                            transNumber = TransNumber,
+                            transName = TransName,
+                            transCardNumber = TransCardNumber,
                             transSignOn = avcUpdateFilter.Select(avc => avc.transSignOn).Distinct().FirstOrDefault(),
-                            transPCC = LoginPCC,
-                            transAirLine = AirlineCode,
+                            transPCC = TransPCC,
+                            transAirLine = TransAirLine,
                             publicToken = avcUpdateFilter.Select(avc => avc.publicToken).Distinct().FirstOrDefault(),
                             accountNumber = avcUpdateFilter.Select(avc => avc.accountNumber).Distinct().FirstOrDefault()
                         });

@@ -113,7 +113,7 @@ namespace DorvaRen
                     string CreatorSignOnPcc = SignOnPCC != null && SignOnPCC.Count > 0 ? SignOnPCC[1] : HostUserInfo.CurrentPcc;
                     string TicketingCurrency = VCNCurrency;
                     var res = VirtualCardClient.CYVIVOCredentials.Value.FirstOrDefault(Credentials => Credentials.SignonPcc == CreatorSignOnPcc && Credentials.SignonId == CreatorSignOn && Credentials.CountryCode == IsoCountryCode && Credentials.CurrencyCode == TicketingCurrency);
-                    var SoureceCode = res.KeyValue;
+                    var KeyValue = res.KeyValue;
                     String passwordId = pnrViewer.BookingFile.RecordLocator;
 
                     vcnDetail.FullName = firstName + " " + lastName;
@@ -123,9 +123,9 @@ namespace DorvaRen
                     vcnDetail.ToDayDateTime = DateTime.UtcNow.ToString("yyy-MM-dd hh:mm:ss");
 
                     string Value = (DateTime.Parse(vcnDetail.ToDayDateTime) - DateTime.Parse("01 Jan 2015 00:00:00")).TotalSeconds.ToString() + passwordId;
-                    string EncryptedKey = EncryptAES(SoureceCode, Value);
+                    string EncryptedKey = EncryptAES(KeyValue, Value);
                     vcnDetail.PasswordId = passwordId;
-                    vcnDetail.KeyId = SoureceCode;
+                    vcnDetail.KeyId = KeyValue;
                     vcnDetail.WRQC = EncryptedKey;
                     vcnDetail.TransactionId = new Random().Next(10000000) + 1;
                     Enum.TryParse(transactionCurrency, out VCNCurrencyCode SourceCurrencyEnum);
@@ -139,7 +139,7 @@ namespace DorvaRen
                         vcnResponse = new VCNResponseDto();
                         vcnResponse.AccountHolder = invokeResponse.AccountHolder;
                         vcnResponse.CustomerId = invokeResponse.CustomerId;
-                        var expiryData = DecryptAES(SoureceCode, invokeResponse.ExpiryDate);
+                        var expiryData = DecryptAES(KeyValue, invokeResponse.ExpiryDate);
                         if (!string.IsNullOrEmpty(expiryData))
                         {
                             var expirydateData = expiryData.Replace("\0", "");
@@ -149,12 +149,12 @@ namespace DorvaRen
                                 vcnResponse.ExpiryMonth = expirydateData.Substring(2, 2);
                             }
                         }
-                        var CVVData = DecryptAES(SoureceCode, invokeResponse.CVV);
+                        var CVVData = DecryptAES(KeyValue, invokeResponse.CVV);
                         if (!string.IsNullOrEmpty(CVVData))
                         {
                             vcnResponse.CVV = CVVData.Replace("\0", "");
                         }
-                        var PANNumber = DecryptAES(SoureceCode, invokeResponse.PanNumber);
+                        var PANNumber = DecryptAES(KeyValue, invokeResponse.PanNumber);
                         if (!string.IsNullOrEmpty(PANNumber))
                         {
                             vcnResponse.PanNumber = PANNumber.Replace("\0", "");
@@ -237,18 +237,18 @@ namespace DorvaRen
                 string CurrencyCode = HostUserInfo.CurrentAgencyInformation.AAAandAATInformation.AatCurrency.Code;
 
                 var res = VirtualCardClient.CYVIVOCredentials.Value.FirstOrDefault(Credentials => Credentials.SignonPcc == CreatorSignOnPcc && Credentials.SignonId == CreatorSignOn && Credentials.CountryCode == IsoCountryCode);
-                var SoureceCode = res.KeyValue;
+                var KeyValue = res.KeyValue;
                 var passwordID = new Random().Next(10000000) + 101;
                 string passwordId = passwordID.ToString();
 
                 VCNRequestDto VcRequest = new VCNRequestDto();
                 VcRequest.ToDayDateTime = DateTime.UtcNow.ToString("yyy-MM-dd hh:mm:ss");
-                string Value1 = (DateTime.Parse(VcRequest.ToDayDateTime) - DateTime.Parse("01 Jan 2015 00:00:00")).TotalSeconds.ToString() + passwordId;
+                string Value = (DateTime.Parse(VcRequest.ToDayDateTime) - DateTime.Parse("01 Jan 2015 00:00:00")).TotalSeconds.ToString() + passwordId;
 
-                string EncryptedKey1 = EncryptAES(SoureceCode, Value1);
+                string EncryptedKey = EncryptAES(KeyValue, Value);
                 VcRequest.PasswordId = passwordId;
-                VcRequest.KeyId = SoureceCode;
-                VcRequest.WRQC = EncryptedKey1;
+                VcRequest.KeyId = KeyValue;
+                VcRequest.WRQC = EncryptedKey;
                 VcRequest.MethodName = "GET_SET_STATUS";
 
 
@@ -399,7 +399,7 @@ namespace DorvaRen
                 string TicketingCurrency = VirtualCard.VirtualCardCurrency;
 
                 var res = VirtualCardClient.CYVIVOCredentials.Value.FirstOrDefault(Credentials => Credentials.SignonPcc == CreatorSignOnPcc && Credentials.SignonId == CreatorSignOn && Credentials.CountryCode == IsoCountryCode && Credentials.CurrencyCode == TicketingCurrency);
-                var SoureceCode = res.KeyValue;
+                var KeyValue = res.KeyValue;
 
                 VCUnloadRequest VcUnloadRequest = new VCUnloadRequest();
                 VcUnloadRequest.MethodName = "LOAD_UNLOAD";
@@ -421,8 +421,8 @@ namespace DorvaRen
                 VcRequest.PasswordId = VirtualCard.PNR;
                 VcRequest.ToDayDateTime = DateTime.UtcNow.ToString("yyy-MM-dd hh:mm:ss");
                 string Value = (DateTime.Parse(VcRequest.ToDayDateTime) - DateTime.Parse("01 Jan 2015 00:00:00")).TotalSeconds.ToString() + VcRequest.PasswordId;
-                VcRequest.WRQC = EncryptAES(SoureceCode, Value);
-                VcRequest.KeyId = SoureceCode;
+                VcRequest.WRQC = EncryptAES(KeyValue, Value);
+                VcRequest.KeyId = KeyValue;
                 VCNResponseDto UnloadResponse = VcClient.Invoke(VcRequest, IsoCountryCode, CreatorSignOn, CreatorSignOnPcc, TicketingCurrency);
                 VirtualCardResponseDetails virtualCard = new VirtualCardResponseDetails();
                 virtualCard.TransactionId = VirtualCard.TransactionId;
@@ -492,14 +492,14 @@ namespace DorvaRen
                     string TicketingCurrency = VCNCurrency;
 
                     var res = VirtualCardClient.CYVIVOCredentials.Value.FirstOrDefault(Credentials => Credentials.SignonPcc == CreatorSignOnPcc && Credentials.SignonId == CreatorSignOn && Credentials.CountryCode == IsoCountryCode && Credentials.CurrencyCode == TicketingCurrency);
-                    var SoureceCode = res.KeyValue;
+                    var KeyValue = res.KeyValue;
 
                     String PnrNO = pnrViewer.BookingFile.RecordLocator;
                     VcRequest.ToDayDateTime = DateTime.UtcNow.ToString("yyy-MM-dd hh:mm:ss");
                     string Value = (DateTime.Parse(VcRequest.ToDayDateTime) - DateTime.Parse("01 Jan 2015 00:00:00")).TotalSeconds.ToString() + PnrNO;
-                    string encryptedValue = EncryptAES(SoureceCode, Value);
+                    string encryptedValue = EncryptAES(KeyValue, Value);
                     VcRequest.PasswordId = PnrNO;
-                    VcRequest.KeyId = SoureceCode;
+                    VcRequest.KeyId = KeyValue;
                     VcRequest.WRQC = encryptedValue;
                     VcRequest.cyvivoFundingId = res.FundingID;
                     VcRequest.MethodName = "GET_FUNDING_BALANCE";
@@ -546,13 +546,13 @@ namespace DorvaRen
                     string CreatorSignOnPcc = SignOnPCC != null && SignOnPCC.Count > 0 ? SignOnPCC[1] : HostUserInfo.CurrentPcc;
                     string TicketingCurrency = cyvivoUpdate.currencyCode;
                     var res = VirtualCardClient.CYVIVOCredentials.Value.FirstOrDefault(Credentials => Credentials.SignonPcc == CreatorSignOnPcc && Credentials.SignonId == CreatorSignOn && Credentials.CountryCode == IsoCountryCode && Credentials.CurrencyCode == TicketingCurrency);
-                    var SoureceCode = res.KeyValue;
+                    var KeyValue = res.KeyValue;
                     String PnrNO = pnrViewer.BookingFile.RecordLocator != null ? pnrViewer.BookingFile.RecordLocator : PNR;
                     VcRequest.ToDayDateTime = DateTime.UtcNow.ToString("yyy-MM-dd hh:mm:ss");
                     string Value = (DateTime.Parse(VcRequest.ToDayDateTime) - DateTime.Parse("01 Jan 2015 00:00:00")).TotalSeconds.ToString() + PnrNO;
-                    string encryptedValue = EncryptAES(SoureceCode, Value);
+                    string encryptedValue = EncryptAES(KeyValue, Value);
                     VcRequest.PasswordId = PnrNO;
-                    VcRequest.KeyId = SoureceCode;
+                    VcRequest.KeyId = KeyValue;
                     VcRequest.WRQC = encryptedValue;
                     VcRequest.cyvivoUpdate = cyvivoUpdate;
 

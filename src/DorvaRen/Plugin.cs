@@ -51,43 +51,43 @@ namespace DorvaRen
 
                 if (tmuWindow != null && tmuWindow.DataContext != null && tmuWindow.DataContext.GetType().Name.ToLower() == "string")
                 {
-                    CyvivoVirtualCard draridextemuWindow = tmuWindow.Content as CyvivoVirtualCard;
+                    CyvivoVirtualCard ticketingCardPage = tmuWindow.Content as CyvivoVirtualCard;
 
                     tmuWindow.DataContext = "";                    
-                    if (draridextemuWindow != null)
+                    if (ticketingCardPage != null)
                     {
-                        draridextemuWindow.cardHolder.Text = "NAME  :";
-                        draridextemuWindow.cardNumber.Text = "";
-                        draridextemuWindow.cardExpiry.Text = "Expiry :";
-                        draridextemuWindow.CreateCRVButton.Visibility = Visibility.Visible;
-                        draridextemuWindow.ApplyCRVButton.Visibility = Visibility.Hidden;
-                        draridextemuWindow.CreateFOPCRVButton.Visibility = Visibility.Hidden;
-                        draridextemuWindow.ApplyFOPCRVButton.Visibility = Visibility.Hidden;
-                        draridextemuWindow.cyvivoFundingCurrency.IsEnabled = true;
+                        ticketingCardPage.cardHolder.Text = "NAME  :";
+                        ticketingCardPage.cardNumber.Text = "";
+                        ticketingCardPage.cardExpiry.Text = "Expiry :";
+                        ticketingCardPage.CreateCRVButton.Visibility = Visibility.Visible;
+                        ticketingCardPage.ApplyCRVButton.Visibility = Visibility.Hidden;
+                        ticketingCardPage.CreateFOPCRVButton.Visibility = Visibility.Hidden;
+                        ticketingCardPage.ApplyFOPCRVButton.Visibility = Visibility.Hidden;
+                        ticketingCardPage.cyvivoFundingCurrency.IsEnabled = true;
 
-                        if (draridextemuWindow.cyvivoFundingCurrency.HasItems)
-                            draridextemuWindow.cyvivoFundingCurrency.SelectedIndex = -1;
+                        if (ticketingCardPage.cyvivoFundingCurrency.HasItems)
+                            ticketingCardPage.cyvivoFundingCurrency.SelectedIndex = -1;
                     }
                 }
 
                 if (fopWindow != null && fopWindow.DataContext != null && fopWindow.DataContext.GetType().Name.ToLower() == "string")
                 {
-                    CyvivoVirtualCard draridextemuWindow = fopWindow.Content as CyvivoVirtualCard;
+                    CyvivoVirtualCard emdCardPage = fopWindow.Content as CyvivoVirtualCard;
 
                     fopWindow.DataContext = "";
-                    if (draridextemuWindow != null)
+                    if (emdCardPage != null)
                     {
-                        draridextemuWindow.cardHolder.Text = "NAME  :";
-                        draridextemuWindow.cardNumber.Text = "";
-                        draridextemuWindow.cardExpiry.Text = "Expiry :";
-                        draridextemuWindow.CreateCRVButton.Visibility = Visibility.Hidden;
-                        draridextemuWindow.ApplyCRVButton.Visibility = Visibility.Hidden;
-                        draridextemuWindow.CreateFOPCRVButton.Visibility = Visibility.Visible;
-                        draridextemuWindow.ApplyFOPCRVButton.Visibility = Visibility.Hidden;
-                        draridextemuWindow.cyvivoFundingCurrency.IsEnabled = true;
+                        emdCardPage.cardHolder.Text = "NAME  :";
+                        emdCardPage.cardNumber.Text = "";
+                        emdCardPage.cardExpiry.Text = "Expiry :";
+                        emdCardPage.CreateCRVButton.Visibility = Visibility.Hidden;
+                        emdCardPage.ApplyCRVButton.Visibility = Visibility.Hidden;
+                        emdCardPage.CreateFOPCRVButton.Visibility = Visibility.Visible;
+                        emdCardPage.ApplyFOPCRVButton.Visibility = Visibility.Hidden;
+                        emdCardPage.cyvivoFundingCurrency.IsEnabled = true;
 
-                        if (draridextemuWindow.cyvivoFundingCurrency.HasItems)
-                            draridextemuWindow.cyvivoFundingCurrency.SelectedIndex = -1;
+                        if (emdCardPage.cyvivoFundingCurrency.HasItems)
+                            emdCardPage.cyvivoFundingCurrency.SelectedIndex = -1;
                     }
                 }
 
@@ -162,7 +162,7 @@ namespace DorvaRen
                             {
                                 string[] bookingFileDetails = CurrentPNRSectionHelper.GetCommandResponse("*" + PRRecord)?.ToArray() ?? new string[0];
 
-                                UpdateCyviVoEMD(PRRecord);
+                                UpdateCyvivoEMD(PRRecord);
                                 UpdateCyvivoFF(PRRecord);
                             }
                         }
@@ -171,7 +171,7 @@ namespace DorvaRen
                     {
                         PnrViewerControl pnrViewer = UIHelper.Instance.CurrentPnrViewerControl;
                         string[] bookingFileDetails = CurrentPNRSectionHelper.GetCommandResponse("*" + pnrViewer.BookingFile.RecordLocator)?.ToArray() ?? new string[0];
-                        UpdateCyviVoEMD(pnrViewer.BookingFile.RecordLocator ?? "");
+                        UpdateCyvivoEMD(pnrViewer.BookingFile.RecordLocator ?? "");
                     }
                 }
             }
@@ -188,7 +188,7 @@ namespace DorvaRen
 
                 if (bf != null && bf.AirSegments.Any())
                 {
-                    bool create = pnrViewer.BookingFile.FormOfPayment != null;
+                    bool emdFopExists = pnrViewer.BookingFile.FormOfPayment != null;
                     bool apply = pnrViewer.BookingFile.FiledFares != null && pnrViewer.BookingFile.FiledFares.Any(Fare => Fare.FormOfPayments != null && Fare.FormOfPayments.Count <= 0);
 
                     List<string> validatingCarriers = pnrViewer.BookingFile.AirSegments.Select(Segment => Segment.Carrier.Code).ToList().Where(carrier => VirtualCardClient.CYVIVOAirlines.Value.Any(airline => airline.Code == carrier)).ToList() ?? new List<string>();
@@ -201,7 +201,7 @@ namespace DorvaRen
                             {
                                 if (pnrViewer.BookingFile.PnrbfTicketExists && pnrViewer.BookingFile.IsElectronicMiscDocListExists)
                                 {
-                                    UpdateCyviVoEMD(pnrViewer.BookingFile.RecordLocator);
+                                    UpdateCyvivoEMD(pnrViewer.BookingFile.RecordLocator);
                                 }                                
                             }
                             catch (Exception)
@@ -220,7 +220,7 @@ namespace DorvaRen
                             CredentialsDTO currentCredentials = null;
                             List<VirtualCardResponseDetails> virtualCardResponseDetails = null;
 
-                            if (create)
+                            if (emdFopExists)
                             {
                                 string emdCurrency = "";
                                 double ticketAmount = GetEMDAmount(ref emdCurrency);
@@ -234,7 +234,7 @@ namespace DorvaRen
 
                                 if (ticketAmount > 0 && bookingAmount > 0 && ticketAmount > bookingAmount)
                                 {
-                                    create = false;
+                                    emdFopExists = false;
                                     CoreHelper.Instance.SendHostCommand("F.@", UIHelper.Instance.CurrentTEControl, true);
                                     CoreHelper.Instance.SendHostCommand("R.GP+ER", UIHelper.Instance.CurrentTEControl, true);
                                     VirtualCardUnloadAmount(pnrViewer, VirtualCardResponse);
@@ -295,7 +295,7 @@ namespace DorvaRen
                                 pnrViewer.PnrContextualToolbar.Add(cardIcon);
                             }
 
-                            if (!create && fopWindow == null)
+                            if (!emdFopExists && fopWindow == null)
                             {
                                 CyvivoVirtualCard emdCardPage = new CyvivoVirtualCard();
                                 emdCardPage.CreateCRVButton.Visibility = Visibility.Hidden;
@@ -330,7 +330,7 @@ namespace DorvaRen
                                 tmuWindow.Content = ticketingCardPage;
                             }
 
-                            if (!create && fopWindow != null)
+                            if (!emdFopExists && fopWindow != null)
                             {
                                 CyvivoVirtualCard emdCardPage = new CyvivoVirtualCard();
                                 emdCardPage.CreateCRVButton.Visibility = Visibility.Hidden;
@@ -344,7 +344,7 @@ namespace DorvaRen
                     if (cardButton != null) cardButton.Visibility = apply && validatingCarriers.Count > 0 && kwt && pnrViewer.BookingFile.RecordLocator != null ? Visibility.Visible : Visibility.Collapsed;
 
                     SmartPnrContextualToolbarButton cardFOPButton = pnrViewer.PnrContextualToolbar.FirstOrDefault(button => button.Name == "EMDFOP");
-                    if (cardFOPButton != null) cardFOPButton.Visibility = !create && validatingCarriers.Count > 0 && kwt && pnrViewer.BookingFile.RecordLocator != null ? Visibility.Visible : Visibility.Collapsed;
+                    if (cardFOPButton != null) cardFOPButton.Visibility = !emdFopExists && validatingCarriers.Count > 0 && kwt && pnrViewer.BookingFile.RecordLocator != null ? Visibility.Visible : Visibility.Collapsed;
                 }
                 else
                 {

@@ -18,12 +18,12 @@ namespace DorvaRen
             PnrViewerControl currentSelectedPNRTab = UIHelper.Instance.CurrentPnrViewerControl;
             Plugin plugin = new Plugin();
 
-            List<string> currentCreatedPCC = plugin.GetCurrentSignOnPCC();
+            List<string> currentSignOnPcc = plugin.GetCurrentSignOnPCC();
 
             var hostUserSettings = ((SmartpointUserControl)currentSelectedPNRTab.DataContext).Connection.HostUserSettings;
             string isoCountryCode = hostUserSettings.CurrentAgencyInformation.IsoCountryCode;
             string CreatorSignOn = currentSelectedPNRTab.BookingFile.CurrentAgencySignOnIdentifier;
-            string CreatorSignOnPcc = currentCreatedPCC == null || currentCreatedPCC.Count <= 0 ? hostUserSettings.CurrentPcc : currentCreatedPCC[1];
+            string CreatorSignOnPcc = currentSignOnPcc == null || currentSignOnPcc.Count <= 0 ? hostUserSettings.CurrentPcc : currentSignOnPcc[1];
 
             fundingAccounts = VirtualCardClient.CYVIVOCredentials.Value?.Where(CYVIVOCredentials =>
             {
@@ -101,8 +101,8 @@ namespace DorvaRen
                 var parent = (sender as ComboBox).Parent as CyvivoVirtualCard;
                 var currentSelectedPNRTab = UIHelper.Instance.CurrentPnrViewerControl;
                 var item = (sender as ComboBox).SelectedItem;
-                var fundingAccount = await plugin.CYVIVOFundingAccountBalance(currentSelectedPNRTab, cyvivoFundingCurrency.SelectedValue?.ToString());
-                cyvivoFundingCurrency.Tag = fundingAccount;
+                var fundingBalance = await plugin.CYVIVOFundingAccountBalance(currentSelectedPNRTab, cyvivoFundingCurrency.SelectedValue?.ToString());
+                cyvivoFundingCurrency.Tag = fundingBalance;
             }
             else
             {
