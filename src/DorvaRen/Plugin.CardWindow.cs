@@ -347,7 +347,7 @@ namespace DorvaRen
                     credentialInfo.BringIntoView();
                     credentialInfo.Visibility = Visibility.Visible;
                     credentialInfo.FontSize = 13;
-                    credentialInfo.Foreground=new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 220, 20, 60));
+                    credentialInfo.Foreground=new SolidColorBrush(Colors.Crimson);
                     all.Items.Add(credentialInfo);
 
                     //  Display on a window:
@@ -356,8 +356,8 @@ namespace DorvaRen
                     all.VerticalAlignment = VerticalAlignment.Bottom;
                     all.MaxWidth = 515;
                     all.MinWidth = 515;
-                    all.MaxHeight = 464 + 17;
-                    all.MinHeight = 464 + 17;
+                    all.MaxHeight = 481;
+                    all.MinHeight = 481;
                     all.BorderThickness = new Thickness { Top = 1, Bottom = 1, Left = 1, Right = 1 };
                     all.Background = new SolidColorBrush(Colors.LemonChiffon);
                     all.BringIntoView();

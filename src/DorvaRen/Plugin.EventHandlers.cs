@@ -280,7 +280,7 @@ namespace DorvaRen
             int numVisuals = VisualTreeHelper.GetChildrenCount(parent);
             for (int i = 0; i < numVisuals; i++)
             {
-                DependencyObject v = (DependencyObject)VisualTreeHelper.GetChild(parent, i);
+                DependencyObject v = VisualTreeHelper.GetChild(parent, i);
                 child = v as T;
                 if (child == null)
                 {
@@ -302,7 +302,7 @@ namespace DorvaRen
             int numVisuals = VisualTreeHelper.GetChildrenCount(parent);
             for (int i = 0; i < numVisuals; i++)
             {
-                DependencyObject v = (DependencyObject)VisualTreeHelper.GetChild(parent, i);
+                DependencyObject v = VisualTreeHelper.GetChild(parent, i);
                 child = v as T;
                 if (child == null)
                     child = FindVisualChild<T>(v);

@@ -103,10 +103,7 @@ namespace DorvaRen
                             columns = columns.Where(c => !string.IsNullOrEmpty(c)).ToArray();
                             if (columns.Length > 5)
                             {
-                                var issueOffice = columns[columns.Length - 1];
-                                var issueDate = columns[columns.Length - 2];
-                                var emdCurrencyToBe = columns[columns.Length - 3];
-                                emdCurrency = emdCurrencyToBe;
+                                emdCurrency = columns[columns.Length - 3];
                                 var TaxAmount = columns[columns.Length - 4].Trim();
                                 var TaxCode = columns[columns.Length - 5];
                                 if (TaxCode.ToUpper() == "CD" && !string.IsNullOrEmpty(TaxAmount))
@@ -219,8 +216,7 @@ namespace DorvaRen
 
                 for (int count = 0; count < KeyValues.Count; count++)
                 {
-                    var str = "EMDH";
-                    Response = CurrentPNRSectionHelper.GetCommandResponse(str + (count + 1))?.ToArray() ?? new string[] { };
+                    Response = CurrentPNRSectionHelper.GetCommandResponse("EMDH" + (count + 1))?.ToArray() ?? new string[] { };
                     cleanedResponse = new string[Response.Length];
                     for (int k = 0; k < Response.Length; k++)
                     {
@@ -243,7 +239,7 @@ namespace DorvaRen
                         emdCurrency = emdCurrency.Substring(0, 3);
                         var fopFields = Response.FirstOrDefault(amount => amount.Contains("FOP   ")).Replace("FOP   ", "")?.Trim().Split(Convert.ToChar(" "));
                         int index = (fopFields[0].Length) - 4;
-                        string cardNumber = fopFields[0].ToString();
+                        string cardNumber = fopFields[0];
                         cardNumber = cardNumber.Substring(index);
                         var AvailabilityDate = KeyValues[count + 1][1];
                         GetCYVIVOCredentialsData = VirtualCardClient.CYVIVOCredentials.Value.FirstOrDefault(Credentials => Credentials.SignonPcc == CreatorSignOnPcc && Credentials.SignonId == CreatorSignOn && Credentials.CountryCode == IsoCountryCode && Credentials.CurrencyCode == TicketingCurrency);

@@ -503,7 +503,7 @@ namespace DorvaRen
                     VcRequest.WRQC = encryptedValue;
                     VcRequest.cyvivoFundingId = res.FundingID;
                     VcRequest.MethodName = "GET_FUNDING_BALANCE";
-                    AVCGetBalanceResponse BalanceResponse = (object)VcClient.Invoke(VcRequest, IsoCountryCode, CreatorSignOn, CreatorSignOnPcc, TicketingCurrency) as AVCGetBalanceResponse;
+                    AVCGetBalanceResponse BalanceResponse = VcClient.Invoke(VcRequest, IsoCountryCode, CreatorSignOn, CreatorSignOnPcc, TicketingCurrency) as AVCGetBalanceResponse;
                     if (BalanceResponse != null && BalanceResponse.Status.Trim() == "000")
                     {
                         AvailableAmount = Convert.ToDouble(BalanceResponse.Data.AVAIL_BAL != null ? BalanceResponse.Data.AVAIL_BAL : "0.0");

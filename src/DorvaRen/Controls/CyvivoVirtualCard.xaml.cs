@@ -98,9 +98,7 @@ namespace DorvaRen
             if (cyvivoFundingCurrency.SelectedValue != null)
             {
                 Plugin plugin = new Plugin();
-                var parent = (sender as ComboBox).Parent as CyvivoVirtualCard;
                 var currentSelectedPNRTab = UIHelper.Instance.CurrentPnrViewerControl;
-                var item = (sender as ComboBox).SelectedItem;
                 var fundingBalance = await plugin.CYVIVOFundingAccountBalance(currentSelectedPNRTab, cyvivoFundingCurrency.SelectedValue?.ToString());
                 cyvivoFundingCurrency.Tag = fundingBalance;
             }

@@ -160,8 +160,6 @@ namespace DorvaRen
         {
             string authCodeRequest = string.Empty;
 
-            VirtualHelper helper = new VirtualHelper();
-
             try
             {
                 HttpWebRequest authRequest = (HttpWebRequest)WebRequest.Create(new Uri(credentials.ServiceUri + "authentication"));
@@ -199,7 +197,6 @@ namespace DorvaRen
 
         private string CreateVCNRequest(VCNRequestDto virtualDto, string tocken)
         {
-            VirtualHelper helper = new VirtualHelper();
             try
             {
                 HttpWebRequest ApiRequest = (HttpWebRequest)WebRequest.Create(new Uri(credentials.ServiceUri + "process"));
@@ -248,7 +245,6 @@ namespace DorvaRen
 
         private string CreateGetConversionRequest(VCNRequestDto virtualDto, string token)
         {
-            VirtualHelper helper = new VirtualHelper();
             try
             {
                 HttpWebRequest ApiRequest = (HttpWebRequest)WebRequest.Create(new Uri(credentials.ServiceUri + "process"));
@@ -288,7 +284,6 @@ namespace DorvaRen
 
         private string CreateGetFundingBalanceRequest(VCNRequestDto virtualDto, string token)
         {
-            VirtualHelper helper = new VirtualHelper();
             try
             {
                 HttpWebRequest ApiRequest = (HttpWebRequest)WebRequest.Create(new Uri(credentials.ServiceUri + "process"));
@@ -329,7 +324,6 @@ namespace DorvaRen
 
         private string CreateGetSetStatusRequest(VCNRequestDto virtualDto, string token)
         {
-            VirtualHelper helper = new VirtualHelper();
             try
             {
                 HttpWebRequest ApiRequest = (HttpWebRequest)WebRequest.Create(new Uri(credentials.ServiceUri + "process"));
@@ -374,7 +368,6 @@ namespace DorvaRen
 
         private string CreateLoadUnloadRequest(VCNRequestDto virtualDto, string tocken)
         {
-            VirtualHelper helper = new VirtualHelper();
             try
             {
                 HttpWebRequest ApiRequest = (HttpWebRequest)WebRequest.Create(new Uri(credentials.ServiceUri + "process"));
@@ -414,7 +407,6 @@ namespace DorvaRen
 
         private string CreateUpdateCardRequest(VCNRequestDto virtualDto, string token)
         {
-            VirtualHelper helper = new VirtualHelper();
             try
             {
                 HttpWebRequest ApiRequest = (HttpWebRequest)WebRequest.Create(new Uri(credentials.ServiceUri + "process"));
