@@ -1,5 +1,3 @@
-#region
-
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
@@ -13,8 +11,6 @@ using Travelport.MvvmHelper;
 using Travelport.Smartpoint.Common;
 using Travelport.Smartpoint.Controls;
 using Travelport.Smartpoint.Helpers.UI;
-
-#endregion
 
 namespace DorvaRen
 {
