@@ -92,6 +92,17 @@ namespace DorvaRen.Tests
             Assert.Contains(VirtualCardClient.CYVIVOCredentials.Value, c => c.SignonId == signon);
         }
 
+        [Fact]
+        public void CacheReadsAnEmptyAnswerOnce()
+        {
+            int reads = 0;
+            var cache = new LazyLoad<List<CredentialsDTO>>(() => { reads++; return null; });
+
+            Assert.Null(cache.Value);
+            Assert.Null(cache.Value);
+            Assert.Equal(1, reads);
+        }
+
         // Credentials with the default funding account in KWD, the cache reset as SaveAVC does.
         private static string SaveCredentials(string clientSecret = "s3cret")
         {

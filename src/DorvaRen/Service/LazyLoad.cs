@@ -30,12 +30,12 @@ namespace DorvaRen
             get
             {
                 LazyLoad<T>.Boxed current = this.box;
-                if (current != null && current.Value != null)
+                if (current != null)
                     return current.Value;
                 lock (this.syncLock)
                 {
                     LazyLoad<T>.Boxed existing = this.box;
-                    if (existing != null && existing.Value != null)
+                    if (existing != null)
                         return existing.Value;
                     T created = this.valueFactory();
                     this.box = new LazyLoad<T>.Boxed(created);
