@@ -39,6 +39,14 @@ namespace DorvaRen.Tests
         }
 
         [Fact]
+        public void CardForAFareInACurrencyWithoutARateGivesTheConversionStatus()
+        {
+            string signon = SaveCredentials();
+
+            Assert.Equal("12", Invoke(CardRequest(100, "GBP"), signon)?.Status);
+        }
+
+        [Fact]
         public void CardBeyondTheFundingBalanceIsRefusedWithTheBalance()
         {
             string signon = SaveCredentials();

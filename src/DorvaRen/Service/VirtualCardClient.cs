@@ -52,7 +52,7 @@ namespace DorvaRen
                     if (!string.IsNullOrEmpty(authCode))
                     {
                         authTockenResponse = JsonConvert.DeserializeObject<AuthTockenResponse>(authCode);
-                        tocken = authTockenResponse.Data.ACCESS_TOKEN;
+                        tocken = authTockenResponse.Data?.ACCESS_TOKEN;
                     }
                 }
 
@@ -124,8 +124,9 @@ namespace DorvaRen
                         }
                         else
                         {
-                            vcnResponsedto.Status = status.Status;
+                            vcnResponsedto.Status = status?.Status;
                             vcnResponsedto.ReturnLabel = "";
+                            return vcnResponsedto;
                         }
                     }
                     else
@@ -479,7 +480,7 @@ namespace DorvaRen
                 }
                 else
                 {
-                    virtualCardDto.Status = vcnResponse.Status;
+                    virtualCardDto.Status = vcnResponse?.Status;
                     virtualCardDto.ReturnLabel = vcnResponse != null && vcnResponse.Data != null ? vcnResponse.Data.ReturnLabel : "";
                     virtualCardDto.cyvivoFundBalance = virtualDto.cyvivoFundBalance;
                 }
@@ -502,7 +503,7 @@ namespace DorvaRen
                 }
                 else
                 {
-                    virtualCardDto.Status = response.Status;
+                    virtualCardDto.Status = response?.Status;
                 }
             }
             catch (Exception ex)
@@ -523,7 +524,7 @@ namespace DorvaRen
                 }
                 else
                 {
-                    virtualCardDto.Status = response.Status;
+                    virtualCardDto.Status = response?.Status;
                 }
             }
             catch (Exception ex)
@@ -567,7 +568,7 @@ namespace DorvaRen
                 }
                 else
                 {
-                    virtualCardDto.Status = LoadUnloadRes.Status;
+                    virtualCardDto.Status = LoadUnloadRes?.Status;
                     virtualCardDto.ReturnLabel = "";
                 }
             }
