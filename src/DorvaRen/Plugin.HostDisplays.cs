@@ -145,6 +145,7 @@ namespace DorvaRen
                 var LoggedSellingAgent = Response[0];
                 var LoggedSellingAgentPcc = Response.FirstOrDefault(amount => amount.Contains("NP."));
                 LoggedSellingAgentPcc = LoggedSellingAgentPcc?.Split('.')[1];
+                if (LoggedSellingAgentPcc == null) return CurrentSignOnPCC;
                 CurrentSignOnPCC.Add(LoggedSellingAgent);
                 CurrentSignOnPCC.Add(LoggedSellingAgentPcc);
             }

@@ -300,12 +300,13 @@ namespace DorvaRen
         private static byte[] AESEncrypt(byte[] original, byte[] key)
         {
 
-            AesCryptoServiceProvider aes = new AesCryptoServiceProvider();
+            using AesCryptoServiceProvider aes = new AesCryptoServiceProvider();
             aes.Key = key;
             aes.Mode = CipherMode.ECB;
             aes.Padding = PaddingMode.Zeros;
 
-            return aes.CreateEncryptor().TransformFinalBlock(original, 0, original.Length);
+            using ICryptoTransform encryptor = aes.CreateEncryptor();
+            return encryptor.TransformFinalBlock(original, 0, original.Length);
 
         }
 
@@ -321,12 +322,13 @@ namespace DorvaRen
 
         private static byte[] AESDecrypt(byte[] original, byte[] key)
         {
-            AesCryptoServiceProvider aes = new AesCryptoServiceProvider();
+            using AesCryptoServiceProvider aes = new AesCryptoServiceProvider();
             aes.Key = key;
             aes.Mode = CipherMode.ECB;
             aes.Padding = PaddingMode.Zeros;
 
-            return aes.CreateDecryptor().TransformFinalBlock(original, 0, original.Length);
+            using ICryptoTransform decryptor = aes.CreateDecryptor();
+            return decryptor.TransformFinalBlock(original, 0, original.Length);
         }
 
         public string Get4LetterYear(int twoLetterYear)
@@ -466,7 +468,8 @@ namespace DorvaRen
             }
             catch (Exception)
             {
-
+                if (!VirtualCardUnloaded)
+                    UIHelper.Instance.ShowMessageBox("Amount unload unsuccessful.", MessageBoxImage.Asterisk);
             }
 
             return VirtualCardUnloaded;

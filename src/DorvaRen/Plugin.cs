@@ -275,7 +275,7 @@ namespace DorvaRen
                                 ticketingCardPage.ApplyFOPCRVButton.Visibility = Visibility.Hidden;
 
                                 tmuWindow = tmuWindow ?? UIHelper.Instance.CreateNewSmartpointWindow("tmuWindow");
-                                tmuWindow.Title = pnrViewer.BookingFile.RecordLocator + ":" + pnrViewer.BookingFile.Passengers.FirstOrDefault(adult => adult.PassengerNumber == 1 && adult.PassengerType == PassengerType.ADULT).FullName + "(TICKET FORM OF PAYMENT)";
+                                tmuWindow.Title = pnrViewer.BookingFile.RecordLocator + ":" + pnrViewer.BookingFile.Passengers.FirstOrDefault(adult => adult.PassengerNumber == 1 && adult.PassengerType == PassengerType.ADULT)?.FullName + "(TICKET FORM OF PAYMENT)";
                                 tmuWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                                 tmuWindow.Closing += new CancelEventHandler((o, arg) => { arg.Cancel = true; ((ISmartpointWindow)o).Hide(); });
                                 tmuWindow.Width = 551;
@@ -302,7 +302,7 @@ namespace DorvaRen
                                 emdCardPage.ApplyCRVButton.Visibility = Visibility.Hidden;
 
                                 fopWindow = fopWindow ?? UIHelper.Instance.CreateNewSmartpointWindow("fopWindow");
-                                fopWindow.Title = pnrViewer.BookingFile.RecordLocator + ":" + pnrViewer.BookingFile.Passengers.FirstOrDefault(adult => adult.PassengerNumber == 1 && adult.PassengerType == PassengerType.ADULT).FullName + "(EMD FORM OF PAYMENT)";
+                                fopWindow.Title = pnrViewer.BookingFile.RecordLocator + ":" + pnrViewer.BookingFile.Passengers.FirstOrDefault(adult => adult.PassengerNumber == 1 && adult.PassengerType == PassengerType.ADULT)?.FullName + "(EMD FORM OF PAYMENT)";
                                 fopWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                                 fopWindow.Closing += new CancelEventHandler((o, arg) => { arg.Cancel = true; ((ISmartpointWindow)o).Hide(); });
                                 fopWindow.Width = 551;
